@@ -6,7 +6,6 @@ using System.Web.Mvc;
 using Newtonsoft.Json;
 using Velveria.Framework.DataValue.Coupon;
 using Velveria.Framework.DataValue.Log;
-using Velveria.Framework.DataValue.Main;
 using Velveria.Framework.Manager;
 using Belnenix.Models;
 

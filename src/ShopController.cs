@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Web.Http;
-using Velveria.Framework.BusinessLayer;
 using Velveria.Framework.Manager;
 using Velveria.Framework.Common;
 using Velveria.Framework.DataValue.Shop;

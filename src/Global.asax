@@ -1,0 +1,1 @@
+<%@ Application Inherits="Belnenix.MvcApplication" Language="C#" %>
