@@ -234,8 +234,8 @@ CREATE TABLE IF NOT EXISTS web_log (
 -- 사용자별 매장 적립 시간: total_min 전체, user_min 아직 코인으로 바꾸지 않은 시간
 CREATE OR REPLACE VIEW v_user_shop_min AS
 SELECT c.u_idx, s.shop_idx, s.shop_name, s.min_per_coin,
-       IFNULL(SUM(c.check_min), 0) AS total_min,
-       IFNULL(SUM(c.check_min), 0) - IFNULL((SELECT SUM(e.exchange_min) FROM coin_exchange e WHERE e.u_idx = c.u_idx AND e.shop_idx = s.shop_idx), 0) AS user_min
+       CAST(IFNULL(SUM(c.check_min), 0) AS SIGNED) AS total_min,
+       CAST(IFNULL(SUM(c.check_min), 0) - IFNULL((SELECT SUM(e.exchange_min) FROM coin_exchange e WHERE e.u_idx = c.u_idx AND e.shop_idx = s.shop_idx), 0) AS SIGNED) AS user_min
 FROM check_info c JOIN shop_info s ON s.shop_idx = c.shop_idx
 GROUP BY c.u_idx, s.shop_idx, s.shop_name, s.min_per_coin;
 
@@ -342,7 +342,7 @@ END $$
 
 -- 인증번호 확인: 맞으면 확인(1), 틀리면 실패 횟수(auth_count)를 세고 5회째에 30분 차단
 DROP PROCEDURE IF EXISTS Usp_Web_Set_Auth_CheckProcess $$
-CREATE PROCEDURE Usp_Web_Set_Auth_CheckProcess(IN p_auth_idx INT, IN p_auth_type INT, IN p_auth_phone VARCHAR(20), IN p_auth_num VARCHAR(6),
+CREATE PROCEDURE Usp_Web_Set_Auth_CheckProcess(IN p_auth_idx INT, IN p_auth_type INT, IN p_auth_phone VARCHAR(20), IN p_auth_num VARCHAR(20),
     OUT p_auth_count INT, OUT p_block_endDate VARCHAR(19), OUT p_ResultCode INT)
 BEGIN
     DECLARE v_auth_num VARCHAR(6);
@@ -366,7 +366,7 @@ BEGIN
 END $$
 
 DROP PROCEDURE IF EXISTS Usp_Web_Get_Auth_Check $$
-CREATE PROCEDURE Usp_Web_Get_Auth_Check(IN p_auth_idx INT, IN p_auth_phone VARCHAR(20), IN p_auth_num VARCHAR(6), OUT p_ResultCode INT)
+CREATE PROCEDURE Usp_Web_Get_Auth_Check(IN p_auth_idx INT, IN p_auth_phone VARCHAR(20), IN p_auth_num VARCHAR(20), OUT p_ResultCode INT)
 BEGIN
     SET p_ResultCode = IF(EXISTS (SELECT 1 FROM auth WHERE auth_idx = p_auth_idx AND auth_phone = p_auth_phone AND auth_num = p_auth_num AND auth_status = 1), 1, -1);
 END $$
@@ -464,7 +464,7 @@ BEGIN
 END $$
 
 DROP PROCEDURE IF EXISTS Usp_Web_Set_Userinfo_TempPassword_update $$
-CREATE PROCEDURE Usp_Web_Set_Userinfo_TempPassword_update(IN p_auth_idx INT, IN p_auth_phone VARCHAR(20), IN p_auth_num VARCHAR(6),
+CREATE PROCEDURE Usp_Web_Set_Userinfo_TempPassword_update(IN p_auth_idx INT, IN p_auth_phone VARCHAR(20), IN p_auth_num VARCHAR(20),
     OUT p_pwd VARCHAR(10), OUT p_ResultCode INT)
 BEGIN
     SET p_pwd = LEFT(MD5(RAND()), 8);

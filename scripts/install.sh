@@ -3,4 +3,4 @@
 set -e
 export DEBIAN_FRONTEND=noninteractive
 apt-get update -q
-apt-get install -y -q mono-complete mono-fastcgi-server4 nginx-light mariadb-server python3-aiosmtpd
+apt-get install -y -q mono-complete mono-fastcgi-server4 nginx-light mariadb-server python3-aiosmtpd curl
