@@ -266,6 +266,13 @@ BEGIN
     RETURN (SELECT DATE_FORMAT(MAX(block_endDate), '%Y-%m-%d %H:%i:%s') FROM auth WHERE auth_phone = p_auth_phone AND block_endDate > NOW());
 END $$
 
+-- 비콘(uuid, major, minor)이 달린 매장 (없으면 NULL)
+DROP FUNCTION IF EXISTS fn_beacon_shop $$
+CREATE FUNCTION fn_beacon_shop(p_beacon_uuid VARCHAR(50), p_major VARCHAR(10), p_minor VARCHAR(10)) RETURNS INT NOT DETERMINISTIC
+BEGIN
+    RETURN (SELECT shop_idx FROM beacon WHERE beacon_uuid = p_beacon_uuid AND major = p_major AND minor = p_minor);
+END $$
+
 DROP PROCEDURE IF EXISTS Usp_Web_Log_insert $$
 CREATE PROCEDURE Usp_Web_Log_insert(IN p_result_code INT, IN p_result_data TEXT, IN p_message TEXT, IN p_log_type VARCHAR(20), IN p_log_category VARCHAR(50),
     IN p_request_name VARCHAR(200), IN p_form_data TEXT, IN p_query_data TEXT, IN p_client_ip VARCHAR(50))
@@ -483,10 +490,9 @@ DROP PROCEDURE IF EXISTS Usp_Web_Set_Check_Insert $$
 CREATE PROCEDURE Usp_Web_Set_Check_Insert(IN p_u_idx INT, IN p_beacon_uuid VARCHAR(50), IN p_Major VARCHAR(10), IN p_Minor VARCHAR(10), IN p_check_ip VARCHAR(50),
     OUT p_TotalCheckMin INT, OUT p_nowDate VARCHAR(19), OUT p_check_certkey CHAR(32), OUT p_shop_name VARCHAR(100), OUT p_ResultCode INT)
 BEGIN
-    DECLARE v_shop_idx INT;
+    DECLARE v_shop_idx INT DEFAULT fn_beacon_shop(p_beacon_uuid, p_Major, p_Minor);
     SET p_nowDate = DATE_FORMAT(NOW(), '%Y-%m-%d %H:%i:%s');
-    SELECT s.shop_idx, s.shop_name INTO v_shop_idx, p_shop_name FROM beacon b JOIN shop_info s ON s.shop_idx = b.shop_idx
-    WHERE b.beacon_uuid = p_beacon_uuid AND b.major = p_Major AND b.minor = p_Minor;
+    SELECT shop_name INTO p_shop_name FROM shop_info WHERE shop_idx = v_shop_idx;
     IF v_shop_idx IS NULL THEN
         SET p_ResultCode = -1;  -- 등록되지 않은 비콘
     ELSEIF NOT EXISTS (SELECT 1 FROM user_info WHERE u_idx = p_u_idx) THEN
@@ -525,8 +531,7 @@ CREATE PROCEDURE Usp_Web_Set_Check_Update(IN p_u_idx INT, IN p_beacon_uuid VARCH
     IN p_check_certkey CHAR(32), OUT p_shop_idx INT, OUT p_setMin INT, OUT p_TotalCheckMin INT, OUT p_UserMin INT, OUT p_nowDate VARCHAR(19),
     OUT p_Exchangeable_Min INT, OUT p_open_exchange_popup CHAR(1), OUT p_ResultCode INT)
 BEGIN
-    DECLARE v_shop_idx INT;
-    SELECT shop_idx INTO v_shop_idx FROM beacon WHERE beacon_uuid = p_beacon_uuid AND major = p_Major AND minor = p_Minor;
+    DECLARE v_shop_idx INT DEFAULT fn_beacon_shop(p_beacon_uuid, p_Major, p_Minor);
     IF v_shop_idx IS NULL THEN
         SET p_ResultCode = -1;  -- 등록되지 않은 비콘
     ELSE
@@ -637,7 +642,7 @@ DROP PROCEDURE IF EXISTS Usp_Web_Set_Coin_Use_Beacon $$
 CREATE PROCEDURE Usp_Web_Set_Coin_Use_Beacon(IN p_u_idx INT, IN p_shop_idx INT, IN p_beacon_uuid VARCHAR(50), IN p_beacon_major VARCHAR(10), IN p_beacon_minor VARCHAR(10),
     IN p_setCoin INT, OUT p_totalCoin INT, OUT p_ResultCode INT)
 BEGIN
-    DECLARE v_confirmed INT DEFAULT EXISTS (SELECT 1 FROM beacon WHERE shop_idx = p_shop_idx AND beacon_uuid = p_beacon_uuid AND major = p_beacon_major AND minor = p_beacon_minor);
+    DECLARE v_confirmed INT DEFAULT IFNULL(fn_beacon_shop(p_beacon_uuid, p_beacon_major, p_beacon_minor) = p_shop_idx, 0);
     CALL Usp_Coin_Use(p_u_idx, p_shop_idx, p_setCoin, v_confirmed, p_totalCoin, p_ResultCode);
 END $$
 
@@ -747,7 +752,7 @@ DROP PROCEDURE IF EXISTS Usp_Web_Set_Coupon_Use_Beacon $$
 CREATE PROCEDURE Usp_Web_Set_Coupon_Use_Beacon(IN p_u_idx INT, IN p_coupon_idx INT, IN p_shop_idx INT, IN p_beacon_uuid VARCHAR(50),
     IN p_beacon_major VARCHAR(10), IN p_beacon_minor VARCHAR(10), OUT p_ResultCode INT)
 BEGIN
-    DECLARE v_confirmed INT DEFAULT EXISTS (SELECT 1 FROM beacon WHERE shop_idx = p_shop_idx AND beacon_uuid = p_beacon_uuid AND major = p_beacon_major AND minor = p_beacon_minor);
+    DECLARE v_confirmed INT DEFAULT IFNULL(fn_beacon_shop(p_beacon_uuid, p_beacon_major, p_beacon_minor) = p_shop_idx, 0);
     CALL Usp_Coupon_Use(p_u_idx, p_coupon_idx, p_shop_idx, v_confirmed, p_ResultCode);
 END $$
 

@@ -45,6 +45,16 @@ namespace Velveria.Framework.Common
             return Execute().Tables[0];
         }
 
+        /// <summary>
+        /// 목록 한 페이지와 전체 페이지 수 (OUT p_totalpage)
+        /// </summary>
+        public DataTable Page(out int totalpage)
+        {
+            DataTable dt = Out("totalpage").Table();
+            totalpage = Int("totalpage");
+            return dt;
+        }
+
         public int Int(string name)
         {
             object value = command.Parameters["p_" + name].Value;

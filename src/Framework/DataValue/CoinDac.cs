@@ -7,18 +7,12 @@ namespace Velveria.Framework.DataValue.Coin
     {
         public DataTable usp_Web_Get_ExchangeableCoin_List(int u_idx, int page, out int totalpage)
         {
-            var sp = new SqlHelper("usp_Web_Get_ExchangeableCoin_List").In("u_idx", u_idx).In("page", page).Out("totalpage");
-            DataTable dt = sp.Table();
-            totalpage = sp.Int("totalpage");
-            return dt;
+            return new SqlHelper("usp_Web_Get_ExchangeableCoin_List").In("u_idx", u_idx).In("page", page).Page(out totalpage);
         }
 
         public DataTable usp_Web_Get_NonExchangeableCoin_List(int u_idx, int page, out int totalpage)
         {
-            var sp = new SqlHelper("usp_Web_Get_NonExchangeableCoin_List").In("u_idx", u_idx).In("page", page).Out("totalpage");
-            DataTable dt = sp.Table();
-            totalpage = sp.Int("totalpage");
-            return dt;
+            return new SqlHelper("usp_Web_Get_NonExchangeableCoin_List").In("u_idx", u_idx).In("page", page).Page(out totalpage);
         }
 
         public DataTable usp_Web_Get_ExchangeableCoin_History(int u_idx, int shop_idx)

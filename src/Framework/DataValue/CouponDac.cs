@@ -7,11 +7,8 @@ namespace Velveria.Framework.DataValue.Coupon
     {
         public DataTable Usp_Web_Get_Coupon_List(int u_idx, string latitude, string longitude, string coupon_category, string sort, string available, int page, out int totalpage)
         {
-            var sp = new SqlHelper("Usp_Web_Get_Coupon_List").In("u_idx", u_idx).In("latitude", latitude).In("longitude", longitude)
-                .In("coupon_category", coupon_category).In("sort", sort).In("available", available).In("page", page).Out("totalpage");
-            DataTable dt = sp.Table();
-            totalpage = sp.Int("totalpage");
-            return dt;
+            return new SqlHelper("Usp_Web_Get_Coupon_List").In("u_idx", u_idx).In("latitude", latitude).In("longitude", longitude)
+                .In("coupon_category", coupon_category).In("sort", sort).In("available", available).In("page", page).Page(out totalpage);
         }
 
         public DataTable Usp_Web_Get_Coupon_Detail(int coupon_master_idx)
@@ -46,10 +43,7 @@ namespace Velveria.Framework.DataValue.Coupon
 
         public DataTable Usp_Web_Get_MyCoupon_List(int u_idx, string category, int page, out int totalpage)
         {
-            var sp = new SqlHelper("Usp_Web_Get_MyCoupon_List").In("u_idx", u_idx).In("category", category).In("page", page).Out("totalpage");
-            DataTable dt = sp.Table();
-            totalpage = sp.Int("totalpage");
-            return dt;
+            return new SqlHelper("Usp_Web_Get_MyCoupon_List").In("u_idx", u_idx).In("category", category).In("page", page).Page(out totalpage);
         }
 
         public int Usp_Web_Set_MyCoupon_Delete(int u_idx)

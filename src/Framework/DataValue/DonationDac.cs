@@ -7,10 +7,7 @@ namespace Velveria.Framework.DataValue.Donation
     {
         public DataTable Usp_Web_Get_Donation_list(int page, out int totalPage)
         {
-            var sp = new SqlHelper("Usp_Web_Get_Donation_list").In("page", page).Out("totalpage");
-            DataTable dt = sp.Table();
-            totalPage = sp.Int("totalpage");
-            return dt;
+            return new SqlHelper("Usp_Web_Get_Donation_list").In("page", page).Page(out totalPage);
         }
 
         public DataTable Usp_Web_Get_Donation_detail(int d_idx)
@@ -20,10 +17,7 @@ namespace Velveria.Framework.DataValue.Donation
 
         public DataTable Usp_Web_Get_Donation_History(int d_idx, int page, out int totalPage)
         {
-            var sp = new SqlHelper("Usp_Web_Get_Donation_History").In("d_idx", d_idx).In("page", page).Out("totalpage");
-            DataTable dt = sp.Table();
-            totalPage = sp.Int("totalpage");
-            return dt;
+            return new SqlHelper("Usp_Web_Get_Donation_History").In("d_idx", d_idx).In("page", page).Page(out totalPage);
         }
 
         public DataTable Usp_Web_Get_Donation_Use_History(int d_idx)

@@ -7,11 +7,8 @@ namespace Velveria.Framework.DataValue.Shop
     {
         public DataTable Usp_Web_Get_Shopinfo_list(string latitude, string longitude, int u_idx, int page, string shop_category, string searchText, string sort, string shop_type, out int totalPage)
         {
-            var sp = new SqlHelper("Usp_Web_Get_Shopinfo_list").In("latitude", latitude).In("longitude", longitude).In("u_idx", u_idx).In("page", page)
-                .In("shop_category", shop_category).In("searchText", searchText).In("sort", sort).In("shop_type", shop_type).Out("totalpage");
-            DataTable dt = sp.Table();
-            totalPage = sp.Int("totalpage");
-            return dt;
+            return new SqlHelper("Usp_Web_Get_Shopinfo_list").In("latitude", latitude).In("longitude", longitude).In("u_idx", u_idx).In("page", page)
+                .In("shop_category", shop_category).In("searchText", searchText).In("sort", sort).In("shop_type", shop_type).Page(out totalPage);
         }
 
         /// <summary>
@@ -34,11 +31,8 @@ namespace Velveria.Framework.DataValue.Shop
 
         public DataTable Usp_Web_Get_ShopBookmark_List(string latitude, string longitude, int u_idx, int page, string searchText, string sort, out int totalPage)
         {
-            var sp = new SqlHelper("Usp_Web_Get_ShopBookmark_List").In("latitude", latitude).In("longitude", longitude).In("u_idx", u_idx).In("page", page)
-                .In("searchText", searchText).In("sort", sort).Out("totalpage");
-            DataTable dt = sp.Table();
-            totalPage = sp.Int("totalpage");
-            return dt;
+            return new SqlHelper("Usp_Web_Get_ShopBookmark_List").In("latitude", latitude).In("longitude", longitude).In("u_idx", u_idx).In("page", page)
+                .In("searchText", searchText).In("sort", sort).Page(out totalPage);
         }
 
         public int Usp_Web_Set_ShopBookmark_Insert(int u_idx, int shop_idx)
@@ -53,9 +47,8 @@ namespace Velveria.Framework.DataValue.Shop
 
         public DataTable Usp_Web_Get_ShopReview_List(int shop_idx, int page, out int totalpage, out int Avg, out int tcnt)
         {
-            var sp = new SqlHelper("Usp_Web_Get_ShopReview_List").In("shop_idx", shop_idx).In("page", page).Out("totalpage").Out("Avg").Out("tcnt");
-            DataTable dt = sp.Table();
-            totalpage = sp.Int("totalpage");
+            var sp = new SqlHelper("Usp_Web_Get_ShopReview_List").In("shop_idx", shop_idx).In("page", page).Out("Avg").Out("tcnt");
+            DataTable dt = sp.Page(out totalpage);
             Avg = sp.Int("Avg");
             tcnt = sp.Int("tcnt");
             return dt;
