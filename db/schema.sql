@@ -410,7 +410,7 @@ BEGIN
     END IF;
 END $$
 
--- 로그인: 정상(1) 계정의 번호와 비밀번호가 맞으면 단말 정보와 새 번호 저장
+-- 로그인: 정상(1) 계정의 번호와 비밀번호가 맞으면 단말 정보와 새 번호 저장 (새 번호는 다른 계정이 쓰지 않는 것만)
 DROP PROCEDURE IF EXISTS Usp_Web_Set_Userinfo_Login $$
 CREATE PROCEDURE Usp_Web_Set_Userinfo_Login(IN p_pwd VARCHAR(100), IN p_phone VARCHAR(20), IN p_new_phone VARCHAR(20), IN p_device_id VARCHAR(200),
     IN p_app_id VARCHAR(300), IN p_os_type VARCHAR(10), OUT p_u_idx INT, OUT p_ResultCode INT)
@@ -423,6 +423,9 @@ BEGIN
     ELSEIF v_pwd <> SHA2(p_pwd, 256) THEN
         SET p_u_idx = 0;
         SET p_ResultCode = -2;  -- 비밀번호 틀림
+    ELSEIF EXISTS (SELECT 1 FROM user_info WHERE phone = p_new_phone AND u_idx <> p_u_idx AND u_status <> -9) THEN
+        SET p_u_idx = 0;
+        SET p_ResultCode = -4;  -- 새 번호를 다른 계정이 사용 중
     ELSE
         UPDATE user_info SET device_id = p_device_id, app_id = p_app_id, os_type = p_os_type, phone = IF(IFNULL(p_new_phone, '') = '', phone, p_new_phone)
         WHERE u_idx = p_u_idx;
@@ -555,8 +558,8 @@ DROP PROCEDURE IF EXISTS usp_Web_Get_ExchangeableCoin_List $$
 CREATE PROCEDURE usp_Web_Get_ExchangeableCoin_List(IN p_u_idx INT, IN p_page INT, OUT p_totalpage INT)
 BEGIN
     DECLARE v_offset INT DEFAULT fn_page_offset(p_page);
-    SELECT SQL_CALC_FOUND_ROWS shop_idx, shop_name, min_per_coin, user_min, FLOOR(user_min / min_per_coin) AS exchangeable_coin,
-        FLOOR(user_min / min_per_coin) * min_per_coin AS exchangeable_min
+    SELECT SQL_CALC_FOUND_ROWS shop_idx, shop_name, min_per_coin, user_min, user_min DIV min_per_coin AS exchangeable_coin,
+        user_min DIV min_per_coin * min_per_coin AS exchangeable_min
     FROM v_user_shop_min WHERE u_idx = p_u_idx AND user_min >= min_per_coin ORDER BY shop_idx LIMIT v_offset, 10;
     SET p_totalpage = CEIL(FOUND_ROWS() / 10);
 END $$
@@ -634,7 +637,7 @@ END $$
 DROP PROCEDURE IF EXISTS Usp_Web_Set_Coin_Use_password $$
 CREATE PROCEDURE Usp_Web_Set_Coin_Use_password(IN p_u_idx INT, IN p_shop_idx INT, IN p_shop_password VARCHAR(64), IN p_setCoin INT, OUT p_totalCoin INT, OUT p_ResultCode INT)
 BEGIN
-    DECLARE v_confirmed INT DEFAULT EXISTS (SELECT 1 FROM shop_info WHERE shop_idx = p_shop_idx AND shop_password = p_shop_password);
+    DECLARE v_confirmed INT DEFAULT EXISTS (SELECT 1 FROM shop_info WHERE shop_idx = p_shop_idx AND BINARY shop_password = p_shop_password);
     CALL Usp_Coin_Use(p_u_idx, p_shop_idx, p_setCoin, v_confirmed, p_totalCoin, p_ResultCode);
 END $$
 
@@ -661,7 +664,7 @@ BEGIN
         FROM coupon_master m JOIN shop_info s ON s.shop_idx = m.shop_idx
         WHERE NOW() BETWEEN m.start_date AND m.end_date
           AND (IFNULL(p_coupon_category, '') = '' OR m.coupon_category = p_coupon_category)
-          AND (IFNULL(p_available, 'N') <> 'Y' OR m.price_coin <= IFNULL(v_coin, 0))
+          AND (IFNULL(p_available, 'N') <> 'Y' OR (m.price_coin <= IFNULL(v_coin, 0) AND m.total_count > m.issue_count))
     ) t
     ORDER BY (CASE WHEN p_sort = '2' THEN distance END) IS NULL, CASE WHEN p_sort = '2' THEN distance END,
         CASE WHEN p_sort = '3' THEN price_coin END, coupon_master_idx DESC
@@ -718,14 +721,15 @@ BEGIN
     COMMIT;
 END $$
 
--- 쿠폰 사용 공통: 본인 쿠폰, 미사용, 그 매장, p_confirmed 는 매장 비밀번호나 비콘 확인 결과
+-- 쿠폰 사용 공통: 본인 쿠폰, 미사용, 그 매장, 기간 내, p_confirmed 는 매장 비밀번호나 비콘 확인 결과
 DROP PROCEDURE IF EXISTS Usp_Coupon_Use $$
 CREATE PROCEDURE Usp_Coupon_Use(IN p_u_idx INT, IN p_coupon_idx INT, IN p_shop_idx INT, IN p_confirmed INT, OUT p_ResultCode INT)
 BEGIN
     DECLARE v_u_idx INT;
     DECLARE v_use_yn CHAR(1);
     DECLARE v_shop_idx INT;
-    SELECT c.u_idx, c.use_yn, m.shop_idx INTO v_u_idx, v_use_yn, v_shop_idx
+    DECLARE v_expired INT;
+    SELECT c.u_idx, c.use_yn, m.shop_idx, m.end_date < NOW() INTO v_u_idx, v_use_yn, v_shop_idx, v_expired
     FROM coupon c JOIN coupon_master m ON m.coupon_master_idx = c.coupon_master_idx WHERE c.coupon_idx = p_coupon_idx;
     IF v_u_idx IS NULL OR v_u_idx <> p_u_idx THEN
         SET p_ResultCode = -1;  -- 본인 쿠폰 아님
@@ -735,6 +739,8 @@ BEGIN
         SET p_ResultCode = -3;  -- 다른 매장
     ELSEIF p_confirmed = 0 THEN
         SET p_ResultCode = -4;  -- 매장 비밀번호/비콘 불일치
+    ELSEIF v_expired = 1 THEN
+        SET p_ResultCode = -5;  -- 기간 지남
     ELSE
         UPDATE coupon SET use_yn = 'Y', use_date = NOW() WHERE coupon_idx = p_coupon_idx;
         SET p_ResultCode = 1;
@@ -744,7 +750,7 @@ END $$
 DROP PROCEDURE IF EXISTS Usp_Web_Set_Coupon_Use_Password $$
 CREATE PROCEDURE Usp_Web_Set_Coupon_Use_Password(IN p_u_idx INT, IN p_coupon_idx INT, IN p_shop_idx INT, IN p_pwd VARCHAR(64), OUT p_ResultCode INT)
 BEGIN
-    DECLARE v_confirmed INT DEFAULT EXISTS (SELECT 1 FROM shop_info WHERE shop_idx = p_shop_idx AND shop_password = p_pwd);
+    DECLARE v_confirmed INT DEFAULT EXISTS (SELECT 1 FROM shop_info WHERE shop_idx = p_shop_idx AND BINARY shop_password = p_pwd);
     CALL Usp_Coupon_Use(p_u_idx, p_coupon_idx, p_shop_idx, v_confirmed, p_ResultCode);
 END $$
 

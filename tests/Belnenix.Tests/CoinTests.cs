@@ -66,6 +66,7 @@ namespace Belnenix.Tests
             var row = Assert.Single(exchangeable["ResultData"]);
             Assert.Equal(enough.shop, (int)row["shop_idx"]);
             Assert.Equal(2, (int)row["exchangeable_coin"]);
+            Assert.All(new[] { row["exchangeable_coin"], row["exchangeable_min"] }, count => Assert.Equal(Newtonsoft.Json.Linq.JTokenType.Integer, count.Type));
             Assert.Equal(few.shop, (int)Assert.Single(nonExchangeable["ResultData"])["shop_idx"]);
             Assert.Equal(1, (int)exchangeable["totalpage"]);
         }
@@ -94,11 +95,11 @@ namespace Belnenix.Tests
         public void Pay_with_the_shop_password_only_the_coins_the_user_has()
         {
             int user = UserWithCoins(5);
-            var shop = NewShop(password: "4321");
+            var shop = NewShop(password: "AbCd");
 
-            var wrong = Post("Coin/Set_Coin_Use_password", "u_idx", user, "shop_idx", shop.shop, "shop_password", "1234", "setCoin", 2);
-            var paid = Post("Coin/Set_Coin_Use_password", "u_idx", user, "shop_idx", shop.shop, "shop_password", "4321", "setCoin", 2);
-            var tooMany = Post("Coin/Set_Coin_Use_password", "u_idx", user, "shop_idx", shop.shop, "shop_password", "4321", "setCoin", 4);
+            var wrong = Post("Coin/Set_Coin_Use_password", "u_idx", user, "shop_idx", shop.shop, "shop_password", "abcd", "setCoin", 2);
+            var paid = Post("Coin/Set_Coin_Use_password", "u_idx", user, "shop_idx", shop.shop, "shop_password", "AbCd", "setCoin", 2);
+            var tooMany = Post("Coin/Set_Coin_Use_password", "u_idx", user, "shop_idx", shop.shop, "shop_password", "AbCd", "setCoin", 4);
 
             Assert.Equal(-1, wrong.Code());
             Assert.Equal(1, paid.Code());

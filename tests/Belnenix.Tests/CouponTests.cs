@@ -58,11 +58,12 @@ namespace Belnenix.Tests
             int near = NewOffer(NewShop(latitude: 37.5, longitude: 127.0).shop, 1, category: category);
             int dear = NewOffer(NewShop(latitude: 37.6, longitude: 127.0).shop, 5, category: category);
             NewOffer(NewShop().shop, 1, category: "other");
+            int soldOut = NewOffer(NewShop(latitude: 33.5, longitude: 126.5).shop, 1, count: 0, category: category);
 
             var byDistance = Post("Coupon/Get_Coupon_List", "u_idx", user, "latitude", "37.5", "longitude", "127.0", "coupon_category", category, "sort", "2");
             var affordable = Post("Coupon/Get_Coupon_List", "u_idx", user, "coupon_category", category, "available", "Y");
 
-            Assert.Equal(new[] { near, dear, far }, byDistance["ResultData"].Select(r => (int)r["coupon_master_idx"]));
+            Assert.Equal(new[] { near, dear, far, soldOut }, byDistance["ResultData"].Select(r => (int)r["coupon_master_idx"]));
             Assert.Equal(0.0, (double)byDistance["ResultData"][0]["distance"]);
             Assert.Equal(new[] { near, far }, affordable["ResultData"].Select(r => (int)r["coupon_master_idx"]));
             Assert.Equal(1, (int)affordable["totalpage"]);
@@ -82,6 +83,9 @@ namespace Belnenix.Tests
             Assert.Equal(-4, Post("Coupon/Set_Coupon_Use_password", Use(user, shop.shop, "8888")).Code());
             Assert.Equal(1, Post("Coupon/Set_Coupon_Use_password", Use(user, shop.shop, "7777")).Code());
             Assert.Equal(-2, Post("Coupon/Set_Coupon_Use_password", Use(user, shop.shop, "7777")).Code());
+            coupon = Buy(user, NewOffer(shop.shop, 1));
+            Scalar("UPDATE coupon_master m JOIN coupon c ON c.coupon_master_idx = m.coupon_master_idx SET m.end_date = NOW() - INTERVAL 1 DAY WHERE c.coupon_idx = @p0", coupon);
+            Assert.Equal(-5, Post("Coupon/Set_Coupon_Use_password", Use(user, shop.shop, "7777")).Code());
         }
 
         [Fact]

@@ -8,11 +8,15 @@ namespace Belnenix.Tests
 {
     public class ShopTests
     {
-        static Newtonsoft.Json.Linq.JObject Review(int user, int shop, string fileName = null, int grade = 4)
+        static Newtonsoft.Json.Linq.JObject Review(int user, int shop, string fileName = null, int grade = 4, int size = 4)
         {
             var form = new MultipartFormDataContent { { new StringContent(user.ToString()), "u_idx" }, { new StringContent(shop.ToString()), "shop_idx" },
                 { new StringContent("good"), "review_contents" }, { new StringContent(grade.ToString()), "grade" } };
-            if (fileName != null) form.Add(new ByteArrayContent(new byte[] { 0x89, 0x50, 0x4E, 0x47 }), "review_image", fileName);
+            if (fileName != null) {
+                var image = new byte[size];
+                new byte[] { 0x89, 0x50, 0x4E, 0x47 }.CopyTo(image, 0);
+                form.Add(new ByteArrayContent(image), "review_image", fileName);
+            }
             return Send(new HttpRequestMessage(HttpMethod.Post, "Shop/Set_ShopReview_Image_Insert") { Content = form });
         }
 
@@ -80,12 +84,12 @@ namespace Belnenix.Tests
             var shop = NewShop();
             int user = VisitedUser(shop.uuid);
 
-            Assert.Equal(1, Review(user, shop.shop, "photo.png").Code());
+            Assert.Equal(1, Review(user, shop.shop, "photo.png", size: 5 << 20).Code());
 
             string address = (string)Post("Shop/Get_ShopReview_List", "shop_idx", shop.shop)["ResultData"][0]["review_image"];
             string file = address.Substring(address.LastIndexOf('/') + 1);
             Assert.StartsWith("http://img.reviewphotos.example/review_image/" + shop.shop + "/" + user + "_", address);
-            Assert.True(File.Exists(Path.Combine(WebRoot, "Files", shop.shop.ToString(), file)));
+            Assert.Equal(5 << 20, new FileInfo(Path.Combine(WebRoot, "Files", shop.shop.ToString(), file)).Length);
         }
 
         [Fact]

@@ -47,9 +47,11 @@ namespace Belnenix.Tests
         [Fact]
         public void Join_and_login_with_a_confirmed_number()
         {
-            string phone = NewPhone(), newPhone = NewPhone();
+            string phone = NewPhone(), newPhone = NewPhone(), taken = NewPhone();
             int user = Join(phone);
+            Join(taken);
 
+            Assert.Equal(-4, Login(phone, "secret", taken));
             Assert.Equal(1, Login(phone, "secret", newPhone));
             var info = Post("User/Get_Userinfo", "u_idx", user);
             Assert.Equal(newPhone, (string)info["ResultData"][0]["phone"]);
