@@ -231,13 +231,15 @@ CREATE TABLE IF NOT EXISTS web_log (
     reg_date DATETIME NOT NULL DEFAULT NOW()
 );
 
--- 사용자별 매장 적립 시간: total_min 전체, user_min 아직 코인으로 바꾸지 않은 시간
+-- 사용자별 매장 적립 시간: total_min 전체, user_min 아직 코인으로 바꾸지 않은 시간, exchangeable_min 그중 코인당 시간 단위로 바꿀 수 있는 시간
 CREATE OR REPLACE VIEW v_user_shop_min AS
-SELECT c.u_idx, s.shop_idx, s.shop_name, s.min_per_coin,
-       CAST(IFNULL(SUM(c.check_min), 0) AS SIGNED) AS total_min,
-       CAST(IFNULL(SUM(c.check_min), 0) - IFNULL((SELECT SUM(e.exchange_min) FROM coin_exchange e WHERE e.u_idx = c.u_idx AND e.shop_idx = s.shop_idx), 0) AS SIGNED) AS user_min
-FROM check_info c JOIN shop_info s ON s.shop_idx = c.shop_idx
-GROUP BY c.u_idx, s.shop_idx, s.shop_name, s.min_per_coin;
+SELECT t.*, t.user_min DIV t.min_per_coin * t.min_per_coin AS exchangeable_min FROM (
+    SELECT c.u_idx, s.shop_idx, s.shop_name, s.min_per_coin,
+           CAST(IFNULL(SUM(c.check_min), 0) AS SIGNED) AS total_min,
+           CAST(IFNULL(SUM(c.check_min), 0) - IFNULL((SELECT SUM(e.exchange_min) FROM coin_exchange e WHERE e.u_idx = c.u_idx AND e.shop_idx = s.shop_idx), 0) AS SIGNED) AS user_min
+    FROM check_info c JOIN shop_info s ON s.shop_idx = c.shop_idx
+    GROUP BY c.u_idx, s.shop_idx, s.shop_name, s.min_per_coin
+) t;
 
 DELIMITER $$
 
@@ -514,15 +516,13 @@ CREATE PROCEDURE Usp_Check_Close(IN p_check_idx INT, OUT p_shop_idx INT, OUT p_s
     OUT p_nowDate VARCHAR(19), OUT p_Exchangeable_Min INT, OUT p_open_exchange_popup CHAR(1), OUT p_ResultCode INT)
 BEGIN
     DECLARE v_u_idx INT;
-    DECLARE v_min_per_coin INT;
     SET p_nowDate = DATE_FORMAT(NOW(), '%Y-%m-%d %H:%i:%s');
     IF p_check_idx IS NULL THEN
         SET p_ResultCode = -2;  -- 열린 체크인 없음
     ELSE
         UPDATE check_info SET checkout_date = NOW(), check_min = TIMESTAMPDIFF(MINUTE, checkin_date, NOW()) WHERE check_idx = p_check_idx;
         SELECT u_idx, shop_idx, check_min INTO v_u_idx, p_shop_idx, p_setMin FROM check_info WHERE check_idx = p_check_idx;
-        SELECT total_min, user_min, min_per_coin INTO p_TotalCheckMin, p_UserMin, v_min_per_coin FROM v_user_shop_min WHERE u_idx = v_u_idx AND shop_idx = p_shop_idx;
-        SET p_Exchangeable_Min = FLOOR(p_UserMin / v_min_per_coin) * v_min_per_coin;
+        SELECT total_min, user_min, exchangeable_min INTO p_TotalCheckMin, p_UserMin, p_Exchangeable_Min FROM v_user_shop_min WHERE u_idx = v_u_idx AND shop_idx = p_shop_idx;
         SET p_open_exchange_popup = IF(p_Exchangeable_Min > 0, 'Y', 'N');
         SET p_ResultCode = 1;
     END IF;
@@ -558,8 +558,7 @@ DROP PROCEDURE IF EXISTS usp_Web_Get_ExchangeableCoin_List $$
 CREATE PROCEDURE usp_Web_Get_ExchangeableCoin_List(IN p_u_idx INT, IN p_page INT, OUT p_totalpage INT)
 BEGIN
     DECLARE v_offset INT DEFAULT fn_page_offset(p_page);
-    SELECT SQL_CALC_FOUND_ROWS shop_idx, shop_name, min_per_coin, user_min, user_min DIV min_per_coin AS exchangeable_coin,
-        user_min DIV min_per_coin * min_per_coin AS exchangeable_min
+    SELECT SQL_CALC_FOUND_ROWS shop_idx, shop_name, min_per_coin, user_min, exchangeable_min DIV min_per_coin AS exchangeable_coin, exchangeable_min
     FROM v_user_shop_min WHERE u_idx = p_u_idx AND user_min >= min_per_coin ORDER BY shop_idx LIMIT v_offset, 10;
     SET p_totalpage = CEIL(FOUND_ROWS() / 10);
 END $$
@@ -586,13 +585,13 @@ DROP PROCEDURE IF EXISTS Usp_Web_Set_Coin_Exchange $$
 CREATE PROCEDURE Usp_Web_Set_Coin_Exchange(IN p_u_idx INT, IN p_shop_idx INT, IN p_setMin INT, OUT p_exchangeCoin INT, OUT p_totalCoin INT, OUT p_ResultCode INT)
 BEGIN
     DECLARE v_min_per_coin INT;
-    DECLARE v_user_min INT DEFAULT 0;
+    DECLARE v_exchangeable_min INT DEFAULT 0;
     SET p_exchangeCoin = 0;
     SELECT min_per_coin INTO v_min_per_coin FROM shop_info WHERE shop_idx = p_shop_idx;
-    SELECT user_min INTO v_user_min FROM v_user_shop_min WHERE u_idx = p_u_idx AND shop_idx = p_shop_idx;
+    SELECT exchangeable_min INTO v_exchangeable_min FROM v_user_shop_min WHERE u_idx = p_u_idx AND shop_idx = p_shop_idx;
     IF v_min_per_coin IS NULL THEN
         SET p_ResultCode = -1;  -- 없는 매장
-    ELSEIF p_setMin > FLOOR(v_user_min / v_min_per_coin) * v_min_per_coin THEN
+    ELSEIF p_setMin > v_exchangeable_min THEN
         SET p_ResultCode = -2;  -- 교환 가능 시간 초과
     ELSEIF p_setMin < v_min_per_coin THEN
         SET p_ResultCode = -3;  -- 1코인 미만
