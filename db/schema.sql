@@ -303,8 +303,7 @@ END $$
 DROP PROCEDURE IF EXISTS Usp_Web_Get_Userinfo_By_phone $$
 CREATE PROCEDURE Usp_Web_Get_Userinfo_By_phone(IN p_phone VARCHAR(20))
 BEGIN
-    SELECT u_idx, phone, birth_year, birth_month, birth_day, email, sex, addr, device_id, app_id, os_type, u_status, coin, reg_date
-    FROM user_info WHERE phone = p_phone ORDER BY u_idx DESC;
+    SELECT u_status FROM user_info WHERE phone = p_phone ORDER BY u_idx DESC;
 END $$
 
 DROP PROCEDURE IF EXISTS Usp_Web_Set_Userinfo_Tempuser_Insert $$
@@ -650,10 +649,10 @@ END $$
 
 -- ===== Coupons =====
 
--- sort: 2 거리순, 3 가격순, 그 외 최신순. available Y: 지금 코인으로 살 수 있는 것만
+-- sort: 2 거리순, 3 가격순, 그 외 최신순. available Y: 지금 코인으로 살 수 있는 것만. searchText: 쿠폰명 또는 가맹점명
 DROP PROCEDURE IF EXISTS Usp_Web_Get_Coupon_List $$
 CREATE PROCEDURE Usp_Web_Get_Coupon_List(IN p_u_idx INT, IN p_latitude VARCHAR(30), IN p_longitude VARCHAR(30), IN p_coupon_category VARCHAR(20),
-    IN p_sort VARCHAR(10), IN p_available VARCHAR(1), IN p_page INT, OUT p_totalpage INT)
+    IN p_sort VARCHAR(10), IN p_available VARCHAR(1), IN p_searchText VARCHAR(100), IN p_page INT, OUT p_totalpage INT)
 BEGIN
     DECLARE v_offset INT DEFAULT fn_page_offset(p_page);
     DECLARE v_coin INT DEFAULT (SELECT coin FROM user_info WHERE u_idx = p_u_idx);
@@ -664,6 +663,7 @@ BEGIN
         WHERE NOW() BETWEEN m.start_date AND m.end_date
           AND (IFNULL(p_coupon_category, '') = '' OR m.coupon_category = p_coupon_category)
           AND (IFNULL(p_available, 'N') <> 'Y' OR (m.price_coin <= IFNULL(v_coin, 0) AND m.total_count > m.issue_count))
+          AND (m.coupon_name LIKE CONCAT('%', IFNULL(p_searchText, ''), '%') OR s.shop_name LIKE CONCAT('%', IFNULL(p_searchText, ''), '%'))
     ) t
     ORDER BY (CASE WHEN p_sort = '2' THEN distance END) IS NULL, CASE WHEN p_sort = '2' THEN distance END,
         CASE WHEN p_sort = '3' THEN price_coin END, coupon_master_idx DESC

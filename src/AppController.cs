@@ -64,7 +64,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                jsonResult.Add("ResultCode", Framework.Manager.EnumMgr.ErrorCode.exception);
+                jsonResult["ResultCode"] = Framework.Manager.EnumMgr.ErrorCode.exception;
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,
@@ -129,7 +129,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                jsonResult.Add("ResultCode", Framework.Manager.EnumMgr.ErrorCode.exception);
+                jsonResult["ResultCode"] = Framework.Manager.EnumMgr.ErrorCode.exception;
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,
@@ -200,7 +200,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                jsonResult.Add("ResultCode", Framework.Manager.EnumMgr.ErrorCode.exception);
+                jsonResult["ResultCode"] = Framework.Manager.EnumMgr.ErrorCode.exception;
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,
@@ -286,7 +286,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                jsonResult.Add("ResultCode", Framework.Manager.EnumMgr.ErrorCode.exception);
+                jsonResult["ResultCode"] = Framework.Manager.EnumMgr.ErrorCode.exception;
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,
@@ -388,7 +388,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                jsonResult.Add("ResultCode", Framework.Manager.EnumMgr.ErrorCode.exception);
+                jsonResult["ResultCode"] = Framework.Manager.EnumMgr.ErrorCode.exception;
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,
@@ -501,7 +501,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                jsonResult.Add("ResultCode", Framework.Manager.EnumMgr.ErrorCode.exception);
+                jsonResult["ResultCode"] = Framework.Manager.EnumMgr.ErrorCode.exception;
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,
@@ -614,7 +614,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                jsonResult.Add("ResultCode", Framework.Manager.EnumMgr.ErrorCode.exception);
+                jsonResult["ResultCode"] = Framework.Manager.EnumMgr.ErrorCode.exception;
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,

@@ -61,7 +61,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                resultData.Add("ResultCode", EnumMgr.ErrorCode.ERROR_EXCEPTION);
+                resultData["ResultCode"] = EnumMgr.ErrorCode.ERROR_EXCEPTION;
 
                 new LogDac().Usp_Web_Log_insert((Int32)EnumMgr.ErrorCode.ERROR_EXCEPTION,
                                 JsonConvert.SerializeObject(resultData, Formatting.Indented),
@@ -124,7 +124,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                resultData.Add("ResultCode", EnumMgr.ErrorCode.ERROR_EXCEPTION);
+                resultData["ResultCode"] = EnumMgr.ErrorCode.ERROR_EXCEPTION;
 
                 new LogDac().Usp_Web_Log_insert((Int32)EnumMgr.ErrorCode.ERROR_EXCEPTION,
                                 JsonConvert.SerializeObject(resultData, Formatting.Indented),

@@ -51,7 +51,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                retVal.Add("ResultCode", EnumMgr.ErrorCode.Exception);
+                retVal["ResultCode"] = EnumMgr.ErrorCode.Exception;
 
                 var logdac = new LogDac();
                 logdac.Usp_Web_Log_insert((int)EnumMgr.ErrorCode.Exception, JsonConvert.SerializeObject(retVal, Formatting.Indented), ex.Message, "web", "Exception", controllerName + "/" + MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), clientIP);
@@ -99,7 +99,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                retVal.Add("ResultCode", EnumMgr.ErrorCode.Exception);
+                retVal["ResultCode"] = EnumMgr.ErrorCode.Exception;
 
                 var logdac = new LogDac();
                 logdac.Usp_Web_Log_insert((int)EnumMgr.ErrorCode.Exception, JsonConvert.SerializeObject(retVal, Formatting.Indented), ex.Message, "web", "Exception", controllerName + "/" + MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), clientIP);
@@ -146,7 +146,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                retVal.Add("ResultCode", EnumMgr.ErrorCode.Exception);
+                retVal["ResultCode"] = EnumMgr.ErrorCode.Exception;
 
                 var logdac = new LogDac();
                 logdac.Usp_Web_Log_insert((int)EnumMgr.ErrorCode.Exception, JsonConvert.SerializeObject(retVal, Formatting.Indented), ex.Message, "web", "Exception", controllerName + "/" + MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), clientIP);
@@ -206,7 +206,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                retVal.Add("ResultCode", EnumMgr.ErrorCode.Exception);
+                retVal["ResultCode"] = EnumMgr.ErrorCode.Exception;
 
                 var logdac = new LogDac();
                 logdac.Usp_Web_Log_insert((int)EnumMgr.ErrorCode.Exception, JsonConvert.SerializeObject(retVal, Formatting.Indented), ex.Message, "web", "Exception", controllerName + "/" + MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), clientIP);
@@ -267,7 +267,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                retVal.Add("ResultCode", EnumMgr.ErrorCode.Exception);
+                retVal["ResultCode"] = EnumMgr.ErrorCode.Exception;
 
                 var logdac = new LogDac();
                 logdac.Usp_Web_Log_insert((int)EnumMgr.ErrorCode.Exception, JsonConvert.SerializeObject(retVal, Formatting.Indented), ex.Message, "web", "Exception", controllerName + "/" + MethodInfo.GetCurrentMethod().Name, MaskPassword(Request.Form), MaskPassword(Request.QueryString), clientIP);
@@ -324,7 +324,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                retVal.Add("ResultCode", EnumMgr.ErrorCode.Exception);
+                retVal["ResultCode"] = EnumMgr.ErrorCode.Exception;
 
                 var logdac = new LogDac();
                 logdac.Usp_Web_Log_insert((int)EnumMgr.ErrorCode.Exception, JsonConvert.SerializeObject(retVal, Formatting.Indented), ex.Message, "web", "Exception", controllerName + "/" + MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), clientIP);

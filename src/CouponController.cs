@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Reflection;
 using System.Web;
 using System.Web.Mvc;
@@ -42,7 +43,7 @@ namespace Belnenix.Controllers
                 {
                     CouponDac dac = new CouponDac();
 
-                    var dt = dac.Usp_Web_Get_Coupon_List(u_idx, latitude, longitude, coupon_category, sort, available, page, out totalpage);
+                    var dt = dac.Usp_Web_Get_Coupon_List(u_idx, latitude, longitude, coupon_category, sort, available, searchText, page, out totalpage);
 
 
                     resultData.Add("ResultCode", (Int32)EnumMgr.ErrorCode.SUCCESS);
@@ -66,7 +67,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                resultData.Add("ResultCode", EnumMgr.ErrorCode.ERROR_EXCEPTION);
+                resultData["ResultCode"] = EnumMgr.ErrorCode.ERROR_EXCEPTION;
 
                 new LogDac().Usp_Web_Log_insert((Int32)EnumMgr.ErrorCode.ERROR_EXCEPTION,
                                 JsonConvert.SerializeObject(resultData, Formatting.Indented),
@@ -136,7 +137,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                resultData.Add("ResultCode", EnumMgr.ErrorCode.ERROR_EXCEPTION);
+                resultData["ResultCode"] = EnumMgr.ErrorCode.ERROR_EXCEPTION;
 
                 new LogDac().Usp_Web_Log_insert((Int32)EnumMgr.ErrorCode.ERROR_EXCEPTION,
                                 JsonConvert.SerializeObject(resultData, Formatting.Indented),
@@ -205,7 +206,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                resultData.Add("ResultCode", EnumMgr.ErrorCode.ERROR_EXCEPTION);
+                resultData["ResultCode"] = EnumMgr.ErrorCode.ERROR_EXCEPTION;
 
                 new LogDac().Usp_Web_Log_insert((Int32)EnumMgr.ErrorCode.ERROR_EXCEPTION,
                                 JsonConvert.SerializeObject(resultData, Formatting.Indented),
@@ -297,7 +298,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                resultData.Add("ResultCode", EnumMgr.ErrorCode.ERROR_EXCEPTION);
+                resultData["ResultCode"] = EnumMgr.ErrorCode.ERROR_EXCEPTION;
 
                 new LogDac().Usp_Web_Log_insert((Int32)EnumMgr.ErrorCode.ERROR_EXCEPTION,
                                 JsonConvert.SerializeObject(resultData, Formatting.Indented),
@@ -358,8 +359,8 @@ namespace Belnenix.Controllers
                                                "web",
                                                "ResultCode",
                                                sRequestName + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
-                                               Request.Form.ToString(),
-                                               Request.QueryString.ToString(),
+                                               MaskPassword(Request.Form),
+                                               MaskPassword(Request.QueryString),
                                                userIP);
 
                         return Content(resultJson);
@@ -382,14 +383,14 @@ namespace Belnenix.Controllers
                                  "web",
                                  "param",
                                  sRequestName + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
-                                 Request.Form.ToString(),
-                                 Request.QueryString.ToString(),
+                                 MaskPassword(Request.Form),
+                                 MaskPassword(Request.QueryString),
                                  userIP);
                 }
             }
             catch (Exception ex)
             {
-                resultData.Add("ResultCode", EnumMgr.ErrorCode.ERROR_EXCEPTION);
+                resultData["ResultCode"] = EnumMgr.ErrorCode.ERROR_EXCEPTION;
 
                 new LogDac().Usp_Web_Log_insert((Int32)EnumMgr.ErrorCode.ERROR_EXCEPTION,
                                 JsonConvert.SerializeObject(resultData, Formatting.Indented),
@@ -397,8 +398,8 @@ namespace Belnenix.Controllers
                                 "web",
                                 "Exception",
                                 sRequestName + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
-                                Request.Form.ToString(),
-                                Request.QueryString.ToString(),
+                                MaskPassword(Request.Form),
+                                MaskPassword(Request.QueryString),
                                 userIP);
 
             }
@@ -487,7 +488,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                resultData.Add("ResultCode", EnumMgr.ErrorCode.ERROR_EXCEPTION);
+                resultData["ResultCode"] = EnumMgr.ErrorCode.ERROR_EXCEPTION;
 
                 new LogDac().Usp_Web_Log_insert((Int32)EnumMgr.ErrorCode.ERROR_EXCEPTION,
                                 JsonConvert.SerializeObject(resultData, Formatting.Indented),
@@ -558,7 +559,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                resultData.Add("ResultCode", EnumMgr.ErrorCode.ERROR_EXCEPTION);
+                resultData["ResultCode"] = EnumMgr.ErrorCode.ERROR_EXCEPTION;
 
                 new LogDac().Usp_Web_Log_insert((Int32)EnumMgr.ErrorCode.ERROR_EXCEPTION,
                                 JsonConvert.SerializeObject(resultData, Formatting.Indented),
@@ -641,7 +642,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                resultData.Add("ResultCode", EnumMgr.ErrorCode.ERROR_EXCEPTION);
+                resultData["ResultCode"] = EnumMgr.ErrorCode.ERROR_EXCEPTION;
 
                 new LogDac().Usp_Web_Log_insert((Int32)EnumMgr.ErrorCode.ERROR_EXCEPTION,
                                 JsonConvert.SerializeObject(resultData, Formatting.Indented),
@@ -662,6 +663,14 @@ namespace Belnenix.Controllers
             resultJson = JsonConvert.SerializeObject(resultValue, Formatting.Indented);
 
             return Content(resultJson);
+        }
+
+        private static string MaskPassword(NameValueCollection values)
+        {
+            NameValueCollection copy = HttpUtility.ParseQueryString(values.ToString());
+            if (copy["pwd"] != null)
+                copy["pwd"] = "***";
+            return copy.ToString();
         }
     }
 }

@@ -63,7 +63,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                jsonResult.Add("ResultCode", EnumMgr.ErrorCode.exception);
+                jsonResult["ResultCode"] = EnumMgr.ErrorCode.exception;
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)EnumMgr.DatabaseResult.exception,
@@ -124,7 +124,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                jsonResult.Add("ResultCode", EnumMgr.ErrorCode.exception);
+                jsonResult["ResultCode"] = EnumMgr.ErrorCode.exception;
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)EnumMgr.DatabaseResult.exception,
@@ -188,7 +188,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                jsonResult.Add("ResultCode", EnumMgr.ErrorCode.exception);
+                jsonResult["ResultCode"] = EnumMgr.ErrorCode.exception;
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)EnumMgr.DatabaseResult.exception,
@@ -250,7 +250,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                jsonResult.Add("ResultCode", EnumMgr.ErrorCode.exception);
+                jsonResult["ResultCode"] = EnumMgr.ErrorCode.exception;
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)EnumMgr.DatabaseResult.exception,
@@ -330,7 +330,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                jsonResult.Add("ResultCode", EnumMgr.ErrorCode.exception);
+                jsonResult["ResultCode"] = EnumMgr.ErrorCode.exception;
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)EnumMgr.DatabaseResult.exception,

@@ -77,10 +77,10 @@ namespace Belnenix.Controllers
             }
             catch (Exception seccessEx)
             {
-                dicResult.Add("ResultCode", parmErrorCode.fail);
-                dicResult.Add("ResultData", "");
-                dicResult.Add("totalpage", 0);
-                dicResult.Add("page", model.page);
+                dicResult["ResultCode"] = parmErrorCode.fail;
+                dicResult["ResultData"] = "";
+                dicResult["totalpage"] = 0;
+                dicResult["page"] = model.page;
 
                 //Log Insert
                 LogDac logDac = new LogDac();
@@ -162,9 +162,9 @@ namespace Belnenix.Controllers
             }
             catch (Exception seccessEx)
             {
-                dicResult.Add("ResultCode", parmErrorCode.fail);
+                dicResult["ResultCode"] = parmErrorCode.fail;
                 dicResult.Add("ResultData", "");
-                dicResult.Add("errorLog", seccessEx);
+                dicResult.Add("errorLog", "");
 
                 //Log Insert
                 LogDac logDac = new LogDac();
@@ -227,9 +227,9 @@ namespace Belnenix.Controllers
             }
             catch (Exception seccessEx)
             {
-                dicResult.Add("ResultCode", parmErrorCode.fail);
+                dicResult["ResultCode"] = parmErrorCode.fail;
                 dicResult.Add("ResultData", "");
-                dicResult.Add("errorLog", seccessEx);
+                dicResult.Add("errorLog", "");
 
                 //Log Insert
                 LogDac logDac = new LogDac();
@@ -291,7 +291,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception seccessEx)
             {
-                dicResult.Add("ResultCode", parmErrorCode.fail);
+                dicResult["ResultCode"] = parmErrorCode.fail;
 
                 //Log Insert
                 LogDac logDac = new LogDac();
@@ -364,7 +364,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception seccessEx)
             {
-                dicResult.Add("ResultCode", parmErrorCode.fail);
+                dicResult["ResultCode"] = parmErrorCode.fail;
                 dicResult.Add("ResultData", "");
                 dicResult.Add("totalpage", 0);
                 dicResult.Add("page", model.page);
@@ -431,7 +431,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception seccessEx)
             {
-                dicResult.Add("ResultCode", parmErrorCode.fail);
+                dicResult["ResultCode"] = parmErrorCode.fail;
 
                 //Log Insert
                 LogDac logDac = new LogDac();
@@ -496,7 +496,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception seccessEx)
             {
-                dicResult.Add("ResultCode", parmErrorCode.fail);
+                dicResult["ResultCode"] = parmErrorCode.fail;
 
                 //Log Insert
                 LogDac logDac = new LogDac();
@@ -570,7 +570,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception seccessEx)
             {
-                dicResult.Add("ResultCode", parmErrorCode.fail);
+                dicResult["ResultCode"] = parmErrorCode.fail;
                 dicResult.Add("ResultData", "");
                 dicResult.Add("totalpage", 0);
                 dicResult.Add("page", 1);
@@ -728,7 +728,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception seccessEx)
             {
-                dicResult.Add("ResultCode", parmErrorCode.fail);
+                dicResult["ResultCode"] = parmErrorCode.fail;
                 dicResult.Add("ResultData", "");
                 dicResult.Add("totalpage", 0);
                 dicResult.Add("page", 1);
@@ -822,7 +822,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception seccessEx)
             {
-                dicResult.Add("ResultCode", parmErrorCode.fail);
+                dicResult["ResultCode"] = parmErrorCode.fail;
 
                 //Log Insert
                 LogDac logDac = new LogDac();
@@ -906,7 +906,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception seccessEx)
             {
-                dicResult.Add("ResultCode", parmErrorCode.fail);
+                dicResult["ResultCode"] = parmErrorCode.fail;
 
                 //Log Insert
                 LogDac logDac = new LogDac();

@@ -83,7 +83,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", EnumMgr.ErrorCode.web);
+                dicResult["ResultCode"] = EnumMgr.ErrorCode.web;
                 new LogDac().Usp_Web_Log_insert((int)EnumMgr.ErrorCode.web, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message,
                                             "web", "Exception", strController + "/" + MethodBase.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), StrIp);
             }
@@ -143,7 +143,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", EnumMgr.ErrorCode.web);
+                dicResult["ResultCode"] = EnumMgr.ErrorCode.web;
                 new LogDac().Usp_Web_Log_insert((int)EnumMgr.ErrorCode.web, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message,
                                             "web", "Exception", strController + "/" + MethodBase.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), StrIp);
             }
@@ -277,7 +277,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", EnumMgr.ErrorCode.web);
+                dicResult["ResultCode"] = EnumMgr.ErrorCode.web;
                 new LogDac().Usp_Web_Log_insert((int)EnumMgr.ErrorCode.web, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message,
                                             "web", "Exception", strController + "/" + MethodBase.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), StrIp);
             }
@@ -350,7 +350,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", EnumMgr.ErrorCode.web);
+                dicResult["ResultCode"] = EnumMgr.ErrorCode.web;
                 new LogDac().Usp_Web_Log_insert((int)EnumMgr.ErrorCode.web, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message,
                                             "web", "Exception", strController + "/" + MethodBase.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), StrIp);
             }
@@ -434,7 +434,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", EnumMgr.ErrorCode.web);
+                dicResult["ResultCode"] = EnumMgr.ErrorCode.web;
                 new LogDac().Usp_Web_Log_insert((int)EnumMgr.ErrorCode.web, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message,
                                             "web", "Exception", strController + "/" + MethodBase.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), StrIp);
             }
@@ -466,7 +466,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", EnumMgr.ErrorCode.web);
+                dicResult["ResultCode"] = EnumMgr.ErrorCode.web;
                 new LogDac().Usp_Web_Log_insert((int)EnumMgr.ErrorCode.web, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message,
                                             "web", "Exception", strController + "/" + MethodBase.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), StrIp);
             }
@@ -561,7 +561,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", EnumMgr.ErrorCode.web);
+                dicResult["ResultCode"] = EnumMgr.ErrorCode.web;
                 new LogDac().Usp_Web_Log_insert((int)EnumMgr.ErrorCode.web, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message,
                                             "web", "Exception", strController + "/" + MethodBase.GetCurrentMethod().Name, MaskPassword(Request.Form.ToString()), Request.QueryString.ToString(), StrIp);
             }
@@ -629,7 +629,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", EnumMgr.ErrorCode.web);
+                dicResult["ResultCode"] = EnumMgr.ErrorCode.web;
                 new LogDac().Usp_Web_Log_insert((int)EnumMgr.ErrorCode.web, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message,
                                             "web", "Exception", strController + "/" + MethodBase.GetCurrentMethod().Name, MaskPassword(Request.Form.ToString()), Request.QueryString.ToString(), StrIp);
             }
@@ -709,7 +709,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", EnumMgr.ErrorCode.web);
+                dicResult["ResultCode"] = EnumMgr.ErrorCode.web;
                 new LogDac().Usp_Web_Log_insert((int)EnumMgr.ErrorCode.web, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message,
                                             "web", "Exception", strController + "/" + MethodBase.GetCurrentMethod().Name, MaskPassword(Request.Form.ToString()), Request.QueryString.ToString(), StrIp);
             }
@@ -770,7 +770,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", EnumMgr.ErrorCode.web);
+                dicResult["ResultCode"] = EnumMgr.ErrorCode.web;
                 new LogDac().Usp_Web_Log_insert((int)EnumMgr.ErrorCode.web, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message,
                                             "web", "Exception", strController + "/" + MethodBase.GetCurrentMethod().Name, MaskPassword(Request.Form.ToString()), Request.QueryString.ToString(), StrIp);
             }
@@ -809,7 +809,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", EnumMgr.ErrorCode.web);
+                dicResult["ResultCode"] = EnumMgr.ErrorCode.web;
                 new LogDac().Usp_Web_Log_insert((int)EnumMgr.ErrorCode.web, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message,
                                             "web", "Exception", strController + "/" + MethodBase.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), StrIp);
             }
@@ -886,7 +886,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", EnumMgr.ErrorCode.web);
+                dicResult["ResultCode"] = EnumMgr.ErrorCode.web;
                 new LogDac().Usp_Web_Log_insert((int)EnumMgr.ErrorCode.web, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message,
                                             "web", "Exception", strController + "/" + MethodBase.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), StrIp);
             }
@@ -970,6 +970,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
+                dicResult["ResultCode"] = EnumMgr.ErrorCode.web;
                 new LogDac().Usp_Web_Log_insert((int)EnumMgr.ErrorCode.web, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message,
                                             "web", "Exception", strController + "/" + MethodBase.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), StrIp);
             }

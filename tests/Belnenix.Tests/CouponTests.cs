@@ -62,11 +62,14 @@ namespace Belnenix.Tests
 
             var byDistance = Post("Coupon/Get_Coupon_List", "u_idx", user, "latitude", "37.5", "longitude", "127.0", "coupon_category", category, "sort", "2");
             var affordable = Post("Coupon/Get_Coupon_List", "u_idx", user, "coupon_category", category, "available", "Y");
+            string farShopName = (string)Scalar("SELECT s.shop_name FROM shop_info s JOIN coupon_master m ON m.shop_idx = s.shop_idx WHERE m.coupon_master_idx = @p0", far);
+            var searched = Post("Coupon/Get_Coupon_List", "u_idx", user, "coupon_category", category, "searchText", farShopName);
 
             Assert.Equal(new[] { near, dear, far, soldOut }, byDistance["ResultData"].Select(r => (int)r["coupon_master_idx"]));
             Assert.Equal(0.0, (double)byDistance["ResultData"][0]["distance"]);
             Assert.Equal(new[] { near, far }, affordable["ResultData"].Select(r => (int)r["coupon_master_idx"]));
             Assert.Equal(1, (int)affordable["totalpage"]);
+            Assert.Equal(new[] { far }, searched["ResultData"].Select(r => (int)r["coupon_master_idx"]));
         }
 
         [Fact]
@@ -81,6 +84,7 @@ namespace Belnenix.Tests
             Assert.Equal(-1, Post("Coupon/Set_Coupon_Use_password", Use(NewTempUser(), shop.shop, "7777")).Code());
             Assert.Equal(-3, Post("Coupon/Set_Coupon_Use_password", Use(user, other.shop, "8888")).Code());
             Assert.Equal(-4, Post("Coupon/Set_Coupon_Use_password", Use(user, shop.shop, "8888")).Code());
+            Assert.DoesNotContain("8888", (string)Scalar("SELECT form_data FROM web_log WHERE request_name = 'Coupon/Set_Coupon_Use_password' AND form_data LIKE CONCAT('%coupon_idx=', @p0, '&%') ORDER BY log_idx DESC LIMIT 1", coupon));
             Assert.Equal(1, Post("Coupon/Set_Coupon_Use_password", Use(user, shop.shop, "7777")).Code());
             Assert.Equal(-2, Post("Coupon/Set_Coupon_Use_password", Use(user, shop.shop, "7777")).Code());
             coupon = Buy(user, NewOffer(shop.shop, 1));

@@ -141,6 +141,12 @@ namespace Belnenix.Tests
             Assert.Equal("cafe", (string)Assert.Single(detail["shop_category"])["category_name"]);
             Assert.Equal(offer, (int)Assert.Single(detail["shop_coupon"])["coupon_master_idx"]);
             Assert.Empty(detail["user_min"]);
+            foreach (string action in new[] { "Shop/Get_Shopinfo_Detail", "Shop/Get_Shopinfo_View" })
+            {
+                var failed = Post(action, "u_idx", NewTempUser(), "shop_idx", shop, "latitude", "37,5", "longitude", "127,0");
+                Assert.Equal(-23, failed.Code());
+                Assert.Equal("", (string)failed["errorLog"]);
+            }
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static Belnenix.Tests.Api;
 
@@ -124,7 +125,9 @@ namespace Belnenix.Tests
             var auth = Confirmed("send_sms_for_join", 1, phone);
             Assert.Equal(1, Post("User/Set_Userinfo_Insert", Details(phone, "a", "a", auth)).Code());
 
-            Assert.Equal(-30002, Post("User/send_sms_for_join", "auth_phone", phone).Code());
+            var joined = Post("User/send_sms_for_join", "auth_phone", phone);
+            Assert.Equal(-30002, joined.Code());
+            Assert.Equal(new[] { "u_status" }, ((JObject)joined["ResultData"][0]).Properties().Select(p => p.Name));
             Assert.Equal(-1, Post("User/Set_Userinfo_Insert", Details(phone, "a", "a", auth)).Code());
         }
 
@@ -204,6 +207,7 @@ namespace Belnenix.Tests
             Join(phone);
             var auth = Confirmed("send_sms_for_password", 5, phone);
 
+            Assert.Equal(-24, Post("User/Set_Userinfo_TempPassword_update", "auth_idx", auth.idx, "auth_num", auth.num, "auth_phone", phone, "userMail", "no address").Code());
             var result = Post("User/Set_Userinfo_TempPassword_update", "auth_idx", auth.idx, "auth_num", auth.num, "auth_phone", phone, "userMail", mail);
 
             Assert.Equal(1, result.Code());

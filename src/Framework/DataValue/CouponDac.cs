@@ -5,10 +5,10 @@ namespace Velveria.Framework.DataValue.Coupon
 {
     public class CouponDac
     {
-        public DataTable Usp_Web_Get_Coupon_List(int u_idx, string latitude, string longitude, string coupon_category, string sort, string available, int page, out int totalpage)
+        public DataTable Usp_Web_Get_Coupon_List(int u_idx, string latitude, string longitude, string coupon_category, string sort, string available, string searchText, int page, out int totalpage)
         {
             return new SqlHelper("Usp_Web_Get_Coupon_List").In("u_idx", u_idx).In("latitude", latitude).In("longitude", longitude)
-                .In("coupon_category", coupon_category).In("sort", sort).In("available", available).In("page", page).Page(out totalpage);
+                .In("coupon_category", coupon_category).In("sort", sort).In("available", available).In("searchText", searchText).In("page", page).Page(out totalpage);
         }
 
         public DataTable Usp_Web_Get_Coupon_Detail(int coupon_master_idx)
