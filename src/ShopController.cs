@@ -75,7 +75,7 @@ namespace Belnenix.Controllers
                                             IpAddr);
                 }
             }
-            catch (Exception seccessEx)
+            catch (Exception ex)
             {
                 dicResult["ResultCode"] = parmErrorCode.fail;
                 dicResult["ResultData"] = "";
@@ -86,7 +86,7 @@ namespace Belnenix.Controllers
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)parmErrorCode.fail,
                                       JsonConvert.SerializeObject(dicResult, Newtonsoft.Json.Formatting.Indented),
-                                      seccessEx.Message,
+                                      ex.Message,
                                       "web",
                                       "Exception",
                                       className + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
@@ -160,7 +160,7 @@ namespace Belnenix.Controllers
                 dicResult.Add("Avg", Avg);
                 dicResult.Add("tcnt", tcnt);
             }
-            catch (Exception seccessEx)
+            catch (Exception ex)
             {
                 dicResult["ResultCode"] = parmErrorCode.fail;
                 dicResult.Add("ResultData", "");
@@ -170,7 +170,7 @@ namespace Belnenix.Controllers
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)parmErrorCode.fail,
                                       JsonConvert.SerializeObject(dicResult, Newtonsoft.Json.Formatting.Indented),
-                                      seccessEx.Message,
+                                      ex.Message,
                                       "web",
                                       "Exception",
                                       className + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
@@ -225,7 +225,7 @@ namespace Belnenix.Controllers
                 dicResult.Add("ResultCode", 1);
                 dicResult.Add("ResultData", result);
             }
-            catch (Exception seccessEx)
+            catch (Exception ex)
             {
                 dicResult["ResultCode"] = parmErrorCode.fail;
                 dicResult.Add("ResultData", "");
@@ -235,7 +235,7 @@ namespace Belnenix.Controllers
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)parmErrorCode.fail,
                                       JsonConvert.SerializeObject(dicResult, Newtonsoft.Json.Formatting.Indented),
-                                      seccessEx.Message,
+                                      ex.Message,
                                       "web",
                                       "Exception",
                                       className + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
@@ -289,7 +289,7 @@ namespace Belnenix.Controllers
                 int result = dac.Usp_Web_Get_ShopReview_Check(model.u_idx, model.shop_idx);
                 dicResult.Add("ResultCode", result);
             }
-            catch (Exception seccessEx)
+            catch (Exception ex)
             {
                 dicResult["ResultCode"] = parmErrorCode.fail;
 
@@ -297,7 +297,7 @@ namespace Belnenix.Controllers
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)parmErrorCode.fail,
                                       JsonConvert.SerializeObject(dicResult, Newtonsoft.Json.Formatting.Indented),
-                                      seccessEx.Message,
+                                      ex.Message,
                                       "web",
                                       "Exception",
                                       className + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
@@ -362,7 +362,7 @@ namespace Belnenix.Controllers
                 dicResult.Add("totalPage", totalPage);
                 dicResult.Add("page", model.page);
             }
-            catch (Exception seccessEx)
+            catch (Exception ex)
             {
                 dicResult["ResultCode"] = parmErrorCode.fail;
                 dicResult.Add("ResultData", "");
@@ -373,7 +373,7 @@ namespace Belnenix.Controllers
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)parmErrorCode.fail,
                                       JsonConvert.SerializeObject(dicResult, Newtonsoft.Json.Formatting.Indented),
-                                      seccessEx.Message,
+                                      ex.Message,
                                       "web",
                                       "Exception",
                                       className + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
@@ -429,7 +429,7 @@ namespace Belnenix.Controllers
                 int result = dac.Usp_Web_Set_ShopBookmark_Insert(model.u_idx, model.shop_idx);
                 dicResult.Add("ResultCode", result);
             }
-            catch (Exception seccessEx)
+            catch (Exception ex)
             {
                 dicResult["ResultCode"] = parmErrorCode.fail;
 
@@ -437,7 +437,7 @@ namespace Belnenix.Controllers
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)parmErrorCode.fail,
                                       JsonConvert.SerializeObject(dicResult, Newtonsoft.Json.Formatting.Indented),
-                                      seccessEx.Message,
+                                      ex.Message,
                                       "web",
                                       "Exception",
                                       className + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
@@ -494,7 +494,7 @@ namespace Belnenix.Controllers
                 int result = dac.Usp_Web_Set_ShopBookmark_Delete(model.u_idx, model.shop_idx);
                 dicResult.Add("ResultCode", result);
             }
-            catch (Exception seccessEx)
+            catch (Exception ex)
             {
                 dicResult["ResultCode"] = parmErrorCode.fail;
 
@@ -502,7 +502,7 @@ namespace Belnenix.Controllers
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)parmErrorCode.fail,
                                       JsonConvert.SerializeObject(dicResult, Newtonsoft.Json.Formatting.Indented),
-                                      seccessEx.Message,
+                                      ex.Message,
                                       "web",
                                       "Exception",
                                       className + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
@@ -568,7 +568,7 @@ namespace Belnenix.Controllers
                 dicResult.Add("Avg", Avg);
                 dicResult.Add("tcnt", tcnt);
             }
-            catch (Exception seccessEx)
+            catch (Exception ex)
             {
                 dicResult["ResultCode"] = parmErrorCode.fail;
                 dicResult.Add("ResultData", "");
@@ -581,7 +581,7 @@ namespace Belnenix.Controllers
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)parmErrorCode.fail,
                                       JsonConvert.SerializeObject(dicResult, Newtonsoft.Json.Formatting.Indented),
-                                      seccessEx.Message,
+                                      ex.Message,
                                       "web",
                                       "Exception",
                                       className + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
@@ -726,7 +726,7 @@ namespace Belnenix.Controllers
                 }
 
             }
-            catch (Exception seccessEx)
+            catch (Exception ex)
             {
                 dicResult["ResultCode"] = parmErrorCode.fail;
                 dicResult.Add("ResultData", "");
@@ -738,7 +738,7 @@ namespace Belnenix.Controllers
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)parmErrorCode.fail,
                                       JsonConvert.SerializeObject(dicResult, Newtonsoft.Json.Formatting.Indented),
-                                      seccessEx.Message,
+                                      ex.Message,
                                       "web",
                                       "Exception",
                                       className + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
@@ -820,7 +820,7 @@ namespace Belnenix.Controllers
                 }
 
             }
-            catch (Exception seccessEx)
+            catch (Exception ex)
             {
                 dicResult["ResultCode"] = parmErrorCode.fail;
 
@@ -828,7 +828,7 @@ namespace Belnenix.Controllers
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)parmErrorCode.fail,
                                       JsonConvert.SerializeObject(dicResult, Newtonsoft.Json.Formatting.Indented),
-                                      seccessEx.Message,
+                                      ex.Message,
                                       "web",
                                       "Exception",
                                       className + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
@@ -904,7 +904,7 @@ namespace Belnenix.Controllers
                     return Content(strResult);
                 }
             }
-            catch (Exception seccessEx)
+            catch (Exception ex)
             {
                 dicResult["ResultCode"] = parmErrorCode.fail;
 
@@ -912,7 +912,7 @@ namespace Belnenix.Controllers
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)parmErrorCode.fail,
                                       JsonConvert.SerializeObject(dicResult, Newtonsoft.Json.Formatting.Indented),
-                                      seccessEx.Message,
+                                      ex.Message,
                                       "web",
                                       "Exception",
                                       className + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name,
