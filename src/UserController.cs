@@ -234,7 +234,7 @@ namespace Belnenix.Controllers
                 }
 
                 //1(정상), -1(약관미동의), -3(정보변경요청), -5(mail인증대기)
-                if (u_status == (int)enumUserStatus.one)
+                if (u_status == (int)enumUserStatus.normal)
                 {
                     string block_endDate = string.Empty;
                     int auth_idx = 0;

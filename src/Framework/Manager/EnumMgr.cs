@@ -71,7 +71,7 @@ namespace Velveria.Framework.Manager
     /// </summary>
     public enum enumUserStatus
     {
-        one = 1,
+        normal = 1,
         agree_fail = -1,
         change_account = -3,
         wait_authmail = -5,
