@@ -43,7 +43,7 @@ namespace Belnenix.Controllers
 
                     new LogDac().Usp_Web_Log_insert(
                         (int)Framework.Manager.EnumMgr.DatabaseResult.param,
-                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                         "os_type error",
                         "web",
                         "param",
@@ -68,7 +68,7 @@ namespace Belnenix.Controllers
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,
-                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                     e.Message,
                     "web",
                     "Exception",
@@ -108,7 +108,7 @@ namespace Belnenix.Controllers
 
                     new LogDac().Usp_Web_Log_insert(
                         (int)Framework.Manager.EnumMgr.DatabaseResult.param,
-                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                         "idx error",
                         "web",
                         "param",
@@ -133,7 +133,7 @@ namespace Belnenix.Controllers
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,
-                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                     e.Message,
                     "web",
                     "Exception",
@@ -185,8 +185,8 @@ namespace Belnenix.Controllers
 
                     new LogDac().Usp_Web_Log_insert(
                         (int)Framework.Manager.EnumMgr.DatabaseResult.param,
-                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
-                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented).ToString(),
+                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
+                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented),
                         "web",
                         "param",
                         sController + "/" + MethodBase.GetCurrentMethod().Name,
@@ -204,7 +204,7 @@ namespace Belnenix.Controllers
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,
-                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                     e.Message,
                     "web",
                     "Exception",
@@ -250,7 +250,7 @@ namespace Belnenix.Controllers
 
                         new LogDac().Usp_Web_Log_insert(
                             DbResult,
-                            JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                            JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                             "ResultCode != 1",
                             "web",
                             "param",
@@ -271,8 +271,8 @@ namespace Belnenix.Controllers
 
                     new LogDac().Usp_Web_Log_insert(
                         (int)Framework.Manager.EnumMgr.DatabaseResult.param,
-                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
-                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented).ToString(),
+                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
+                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented),
                         "web",
                         "param",
                         sController + "/" + MethodBase.GetCurrentMethod().Name,
@@ -290,7 +290,7 @@ namespace Belnenix.Controllers
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,
-                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                     e.Message,
                     "web",
                     "Exception",
@@ -352,7 +352,7 @@ namespace Belnenix.Controllers
 
                         new LogDac().Usp_Web_Log_insert(
                             DbResult,
-                            JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                            JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                             "ResultCode != 1",
                             "web",
                             "param",
@@ -373,8 +373,8 @@ namespace Belnenix.Controllers
 
                     new LogDac().Usp_Web_Log_insert(
                         (int)Framework.Manager.EnumMgr.DatabaseResult.param,
-                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
-                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented).ToString(),
+                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
+                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented),
                         "web",
                         "param",
                         sController + "/" + MethodBase.GetCurrentMethod().Name,
@@ -392,7 +392,7 @@ namespace Belnenix.Controllers
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,
-                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                     e.Message,
                     "web",
                     "Exception",
@@ -457,7 +457,7 @@ namespace Belnenix.Controllers
 
                         new LogDac().Usp_Web_Log_insert(
                             DbResult,
-                            JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                            JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                             "ResultCode != 1",
                             "web",
                             "param",
@@ -486,8 +486,8 @@ namespace Belnenix.Controllers
 
                     new LogDac().Usp_Web_Log_insert(
                         (int)Framework.Manager.EnumMgr.DatabaseResult.param,
-                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
-                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented).ToString(),
+                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
+                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented),
                         "web",
                         "param",
                         sController + "/" + MethodBase.GetCurrentMethod().Name,
@@ -505,7 +505,7 @@ namespace Belnenix.Controllers
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,
-                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                     e.Message,
                     "web",
                     "Exception",
@@ -570,7 +570,7 @@ namespace Belnenix.Controllers
 
                         new LogDac().Usp_Web_Log_insert(
                             DbResult,
-                            JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                            JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                             "ResultCode != 1",
                             "web",
                             "param",
@@ -599,8 +599,8 @@ namespace Belnenix.Controllers
 
                     new LogDac().Usp_Web_Log_insert(
                         (int)Framework.Manager.EnumMgr.DatabaseResult.param,
-                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
-                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented).ToString(),
+                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
+                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented),
                         "web",
                         "param",
                         sController + "/" + MethodBase.GetCurrentMethod().Name,
@@ -618,7 +618,7 @@ namespace Belnenix.Controllers
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)Framework.Manager.EnumMgr.DatabaseResult.exception,
-                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                     e.Message,
                     "web",
                     "Exception",

@@ -50,8 +50,8 @@ namespace Belnenix.Controllers
 
                     new LogDac().Usp_Web_Log_insert(
                         (int)EnumMgr.DatabaseResult.param,
-                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
-                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented).ToString(),
+                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
+                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented),
                         "web",
                         "param",
                         sController + "/" + MethodBase.GetCurrentMethod().Name,
@@ -67,7 +67,7 @@ namespace Belnenix.Controllers
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)EnumMgr.DatabaseResult.exception,
-                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                     e.Message,
                     "web",
                     "Exception",
@@ -111,8 +111,8 @@ namespace Belnenix.Controllers
 
                     new LogDac().Usp_Web_Log_insert(
                         (int)EnumMgr.DatabaseResult.param,
-                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
-                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented).ToString(),
+                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
+                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented),
                         "web",
                         "param",
                         sController + "/" + MethodBase.GetCurrentMethod().Name,
@@ -128,7 +128,7 @@ namespace Belnenix.Controllers
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)EnumMgr.DatabaseResult.exception,
-                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                     e.Message,
                     "web",
                     "Exception",
@@ -175,8 +175,8 @@ namespace Belnenix.Controllers
 
                     new LogDac().Usp_Web_Log_insert(
                         (int)EnumMgr.DatabaseResult.param,
-                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
-                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented).ToString(),
+                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
+                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented),
                         "web",
                         "param",
                         sController + "/" + MethodBase.GetCurrentMethod().Name,
@@ -192,7 +192,7 @@ namespace Belnenix.Controllers
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)EnumMgr.DatabaseResult.exception,
-                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                     e.Message,
                     "web",
                     "Exception",
@@ -237,8 +237,8 @@ namespace Belnenix.Controllers
 
                     new LogDac().Usp_Web_Log_insert(
                         (int)EnumMgr.DatabaseResult.param,
-                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
-                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented).ToString(),
+                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
+                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented),
                         "web",
                         "param",
                         sController + "/" + MethodBase.GetCurrentMethod().Name,
@@ -254,7 +254,7 @@ namespace Belnenix.Controllers
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)EnumMgr.DatabaseResult.exception,
-                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                     e.Message,
                     "web",
                     "Exception",
@@ -298,7 +298,7 @@ namespace Belnenix.Controllers
 
                         new LogDac().Usp_Web_Log_insert(
                             (int)EnumMgr.DatabaseResult.default_exception,
-                            JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                            JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                             "ResultCode != 1",
                             "web",
                             "param",
@@ -317,8 +317,8 @@ namespace Belnenix.Controllers
 
                     new LogDac().Usp_Web_Log_insert(
                         (int)EnumMgr.DatabaseResult.param,
-                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
-                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented).ToString(),
+                        JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
+                        JsonConvert.SerializeObject(ModelState.Values, Newtonsoft.Json.Formatting.Indented),
                         "web",
                         "param",
                         sController + "/" + MethodBase.GetCurrentMethod().Name,
@@ -334,7 +334,7 @@ namespace Belnenix.Controllers
 
                 new LogDac().Usp_Web_Log_insert(
                     (int)EnumMgr.DatabaseResult.exception,
-                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented).ToString(),
+                    JsonConvert.SerializeObject(jsonResult, Newtonsoft.Json.Formatting.Indented),
                     e.Message,
                     "web",
                     "Exception",
