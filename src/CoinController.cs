@@ -26,7 +26,6 @@ namespace Belnenix.Controllers
 
             List<object> jsonstr = new List<object>();
             Dictionary<string, object> retVal = new Dictionary<string, object>();
-            string content = string.Empty;
 
             try
             {
@@ -290,7 +289,6 @@ namespace Belnenix.Controllers
 
             List<object> jsonstr = new List<object>();
             Dictionary<string, object> retVal = new Dictionary<string, object>();
-            string content = string.Empty;
 
             try
             {
@@ -307,7 +305,6 @@ namespace Belnenix.Controllers
                     if (result != 1)
                     {
                         jsonstr.Add(retVal);
-                        content = JsonConvert.SerializeObject(jsonstr, Formatting.Indented);
 
                         var logdac = new LogDac();
                         logdac.Usp_Web_Log_insert(result, JsonConvert.SerializeObject(retVal, Formatting.Indented), "ResultCode != 1", "web", "ResultCode", controllerName + "/" + MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), clientIP);

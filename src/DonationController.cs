@@ -29,7 +29,6 @@ namespace Belnenix.Controllers
 
             var returnValue = new List<object>();
             var jsonResult = new Dictionary<string, object>();
-            string jsonString = string.Empty;
 
             int totalPage = 0;
 
