@@ -36,7 +36,7 @@ namespace Belnenix.Controllers
                     
                     DataTable rDt = dac.usp_Web_Get_ExchangeableCoin_List( u_idx, page, out totalpage);
 
-                    retVal.Add("ResultCode", 1);
+                    retVal.Add("ResultCode", (int)EnumMgr.ResultCode.success);
                     retVal.Add("ResultData", rDt);
                     retVal.Add("totalpage", totalpage);
                 }
@@ -84,7 +84,7 @@ namespace Belnenix.Controllers
 
                     DataTable rDt = dac.usp_Web_Get_NonExchangeableCoin_List(u_idx, page, out totalpage);
 
-                    retVal.Add("ResultCode", 1);
+                    retVal.Add("ResultCode", (int)EnumMgr.ResultCode.success);
                     retVal.Add("ResultData", rDt);
                     retVal.Add("totalpage", totalpage);
                 }
@@ -132,7 +132,7 @@ namespace Belnenix.Controllers
 
                     DataTable rDt = dac.usp_Web_Get_ExchangeableCoin_History( u_idx, shop_idx );
 
-                    retVal.Add("ResultCode", 1);
+                    retVal.Add("ResultCode", (int)EnumMgr.ResultCode.success);
                     retVal.Add("ResultData", rDt);
                 }
                 else
@@ -185,7 +185,7 @@ namespace Belnenix.Controllers
                     retVal.Add("exchangeCoin", exchangeCoin);
                     retVal.Add("totalCoin", totalCoin);
 
-                    if (result != 1)
+                    if (result != (int)EnumMgr.ResultCode.success)
                     {
                         jsonstr.Add(retVal);
                         content = JsonConvert.SerializeObject(jsonstr, Formatting.Indented);
@@ -246,7 +246,7 @@ namespace Belnenix.Controllers
                     retVal.Add("ResultCode", result);
                     retVal.Add("totalCoin", totalCoin);
                     
-                    if (result != 1)
+                    if (result != (int)EnumMgr.ResultCode.success)
                     {
                         jsonstr.Add(retVal);
                         content = JsonConvert.SerializeObject(jsonstr, Formatting.Indented);
@@ -302,7 +302,7 @@ namespace Belnenix.Controllers
                     retVal.Add("ResultCode", result);
                     retVal.Add("totalCoin", totalCoin);
                     
-                    if (result != 1)
+                    if (result != (int)EnumMgr.ResultCode.success)
                     {
                         jsonstr.Add(retVal);
 

@@ -49,7 +49,7 @@ namespace Belnenix.Controllers
                     ShopDac dao = new ShopDac();
                     DataTable result = dao.Usp_Web_Get_Shopinfo_list(model.latitude, model.longitude, model.u_idx, model.page, model.shop_category, model.searchText, model.sort, model.shop_type, out totalPage);
 
-                    dicResult.Add("ResultCode", 1);  //성공
+                    dicResult.Add("ResultCode", (int)EnumMgr.ResultCode.success);  //성공
                     dicResult.Add("ResultData", result);
                     dicResult.Add("totalpage", totalPage);
                     dicResult.Add("page", model.page);
@@ -142,7 +142,7 @@ namespace Belnenix.Controllers
 
                 
                 DataSet result = dac.Usp_Web_Get_Shopinfo_Detail(model.u_idx, model.latitude, model.longitude, model.shop_idx);
-                dicResult.Add("ResultCode", 1);
+                dicResult.Add("ResultCode", (int)EnumMgr.ResultCode.success);
                 dicResult.Add("shop_info", result.Tables[0]);
                 dicResult.Add("Shop_Image", result.Tables[1]);
                 dicResult.Add("shop_category", result.Tables[2]);
@@ -222,7 +222,7 @@ namespace Belnenix.Controllers
 
 
                 DataTable result = dac.Usp_Web_Get_Shopinfo_View(model.u_idx, model.latitude, model.longitude, model.shop_idx);
-                dicResult.Add("ResultCode", 1);
+                dicResult.Add("ResultCode", (int)EnumMgr.ResultCode.success);
                 dicResult.Add("ResultData", result);
             }
             catch (Exception ex)
@@ -357,7 +357,7 @@ namespace Belnenix.Controllers
                 int totalPage;
                 ShopDac dac = new ShopDac();
                 DataTable result = dac.Usp_Web_Get_ShopBookmark_List(model.latitude, model.longitude, model.u_idx, model.page, model.searchText, model.sort, out totalPage);
-                dicResult.Add("ResultCode", 1);
+                dicResult.Add("ResultCode", (int)EnumMgr.ResultCode.success);
                 dicResult.Add("ResultData", result);
                 dicResult.Add("totalPage", totalPage);
                 dicResult.Add("page", model.page);
@@ -561,7 +561,7 @@ namespace Belnenix.Controllers
                 ShopDac dac = new ShopDac();
 
                 DataTable result = dac.Usp_Web_Get_ShopReview_List(model.shop_idx, model.page, out totalPage, out Avg, out tcnt);
-                dicResult.Add("ResultCode", 1);
+                dicResult.Add("ResultCode", (int)EnumMgr.ResultCode.success);
                 dicResult.Add("ResultData", result);
                 dicResult.Add("totalpage", totalPage);
                 dicResult.Add("page", model.page);
@@ -636,7 +636,7 @@ namespace Belnenix.Controllers
                 ShopDac dac = new ShopDac();
 
                 int reviewchk = dac.Usp_Web_Get_ShopReview_Check(model.u_idx, model.shop_idx);
-                if (reviewchk != 1)
+                if (reviewchk != (int)EnumMgr.ResultCode.success)
                 {
                     dicResult.Add("checkResult", parmErrorCode.ShopReviewCheckError);
                     lstResult.Add(dicResult);
@@ -705,7 +705,7 @@ namespace Belnenix.Controllers
                 dicResult.Add("ResultCode", result);
 
 
-                if (result != 1)
+                if (result != (int)EnumMgr.ResultCode.success)
                 {
                     lstResult.Add(dicResult);
                     //DataSet 을 JSON 형식으로 변환
@@ -799,7 +799,7 @@ namespace Belnenix.Controllers
                 dicResult.Add("ResultCode", result);
                 dicResult.Add("ReportCnt", ReportCnt);
 
-                if (result != 1)
+                if (result != (int)EnumMgr.ResultCode.success)
                 {
                     lstResult.Add(dicResult);
                     //DataSet 을 JSON 형식으로 변환
@@ -884,7 +884,7 @@ namespace Belnenix.Controllers
 
                 int result = dac.Usp_Web_Set_ShopReview_Delete(model.shop_idx, model.u_idx, model.review_idx);
                 dicResult.Add("ResultCode", result);
-                if (result != 1)
+                if (result != (int)EnumMgr.ResultCode.success)
                 {
                     lstResult.Add(dicResult);
                     //DataSet 을 JSON 형식으로 변환

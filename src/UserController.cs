@@ -527,7 +527,7 @@ namespace Belnenix.Controllers
                 UserDac _userDac = new UserDac();
                 int auth_result = _userDac.Usp_Web_Get_Auth_Check(model.auth_idx, model.phone, model.auth_num);
 
-                if (auth_result != 1)
+                if (auth_result != (int)EnumMgr.ErrorCode.Success)
                 {
                     dicResult.Add("ResultCode", EnumMgr.ErrorCode.err_auth_data);
 
@@ -544,7 +544,7 @@ namespace Belnenix.Controllers
                 //입력한 정보로 가입
                 int ResultCode = _userDac.Usp_Web_Set_Userinfo_Insert(model.pwd, model.phone, model.birth_year, model.birth_month, model.birth_day, model.email, model.sex,
                                                                         model.addr, model.device_id, model.app_id, model.os_type, out u_idx);
-                if (ResultCode != 1)
+                if (ResultCode != (int)EnumMgr.ErrorCode.Success)
                 {
                     dicResult.Add("ResultCode", ResultCode);
 
@@ -603,7 +603,7 @@ namespace Belnenix.Controllers
                 UserDac _userDac = new UserDac();
                 int auth_result = _userDac.Usp_Web_Get_Auth_Check(model.auth_idx, model.phone, model.auth_num);
 
-                if (auth_result != 1)
+                if (auth_result != (int)EnumMgr.ErrorCode.Success)
                 {
                     dicResult.Add("ResultCode", EnumMgr.ErrorCode.err_auth_data);
 
@@ -616,7 +616,7 @@ namespace Belnenix.Controllers
                 int ResultCode = _userDac.Usp_Web_Set_Userinfo_Login(model.pwd, model.phone, model.new_phone, model.device_id, model.app_id, model.os_type, out u_idx);
 
                 dicResult.Add("ResultCode", ResultCode);
-                if (ResultCode != 1)
+                if (ResultCode != (int)EnumMgr.ErrorCode.Success)
                 {
                     lstResult.Add(dicResult);
                     returnResult = JsonConvert.SerializeObject(lstResult, Formatting.Indented);
@@ -681,7 +681,7 @@ namespace Belnenix.Controllers
                 UserDac _userDac = new UserDac();
                 int auth_result = _userDac.Usp_Web_Get_Auth_Check(model.auth_idx, model.phone, model.auth_num);
 
-                if (auth_result != 1)
+                if (auth_result != (int)EnumMgr.ErrorCode.Success)
                 {
                     dicResult.Add("ResultCode", EnumMgr.ErrorCode.err_auth_data);
 
@@ -692,7 +692,7 @@ namespace Belnenix.Controllers
 
                 int ResultCode = _userDac.Usp_Web_Set_Userinfo_Tempuser_Join(model.u_idx, model.pwd, model.phone, model.birth_year, model.birth_month, model.birth_day, 
                                                                                 model.email, model.sex, model.addr, model.device_id, model.app_id, model.os_type);
-                if(ResultCode != 1)
+                if (ResultCode != (int)EnumMgr.ErrorCode.Success)
                 {
                     dicResult.Add("ResultCode", ResultCode);
 
@@ -751,7 +751,7 @@ namespace Belnenix.Controllers
                 UserDac _userDac = new UserDac();
                 int auth_result = _userDac.Usp_Web_Get_Auth_Check(model.auth_idx, model.phone, model.auth_num);
 
-                if (auth_result != 1)
+                if (auth_result != (int)EnumMgr.ErrorCode.Success)
                 {
                     dicResult.Add("ResultCode", EnumMgr.ErrorCode.err_auth_data);
 
@@ -804,7 +804,7 @@ namespace Belnenix.Controllers
 
                 UserDac _userDac = new UserDac();
                 DataTable data = _userDac.Usp_Web_Get_Userinfo_By_idx(u_idx);
-                dicResult.Add("ResultCode", 1);
+                dicResult.Add("ResultCode", (int)EnumMgr.ErrorCode.Success);
                 dicResult.Add("ResultData", data);
             }
             catch (Exception e)
@@ -860,7 +860,7 @@ namespace Belnenix.Controllers
                 #region Main
                 UserDac _userDac = new UserDac();
                 int auth_result = _userDac.Usp_Web_Get_Auth_Check(model.auth_idx, model.phone, model.auth_num);
-                if (auth_result != 1)
+                if (auth_result != (int)EnumMgr.ErrorCode.Success)
                 {
                     dicResult.Add("ResultCode", EnumMgr.ErrorCode.err_auth_data);
 
@@ -874,7 +874,7 @@ namespace Belnenix.Controllers
                 int ResultCode = _userDac.Usp_Web_Set_Userinfo_Hold(model.phone);
 
                 dicResult.Add("ResultCode", ResultCode);
-                if (ResultCode != 1)
+                if (ResultCode != (int)EnumMgr.ErrorCode.Success)
                 {
                     lstResult.Add(dicResult);
                     returnResult = JsonConvert.SerializeObject(lstResult, Formatting.Indented);
@@ -937,7 +937,7 @@ namespace Belnenix.Controllers
                 #region Main
                 UserDac _userDac = new UserDac();
                 int auth_result = _userDac.Usp_Web_Get_Auth_Check(model.auth_idx, model.auth_phone, model.auth_num);
-                if (auth_result != 1)
+                if (auth_result != (int)EnumMgr.ErrorCode.Success)
                 {
                     dicResult.Add("ResultCode", EnumMgr.ErrorCode.err_auth_data);
 
@@ -951,7 +951,7 @@ namespace Belnenix.Controllers
                 int ResultCode = _userDac.Usp_Web_Set_Userinfo_TempPassword_update(model.auth_idx, model.auth_phone, model.auth_num, out strPWD);
 
                 dicResult.Add("ResultCode", ResultCode);
-                if (ResultCode != 1)
+                if (ResultCode != (int)EnumMgr.ErrorCode.Success)
                 {
                     lstResult.Add(dicResult);
                     returnResult = JsonConvert.SerializeObject(lstResult, Formatting.Indented);
